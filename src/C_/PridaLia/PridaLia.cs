@@ -42,14 +42,14 @@ namespace PridaLia
             string logAppend;
             try
             {
-                logAppend = File.ReadLines(logDirectory + "\\" + logHeaderFile).Last();
+                logAppend = File.ReadLines(Path.Combine(logDirectory, logHeaderFile)).Last();
             }
             catch 
             { 
                 throw;
             }
             
-            string logFileFullName = logDirectory + "\\" + logAppend;
+            string logFileFullName = Path.Combine(logDirectory, logAppend);
             string processedFileNames = string.Empty;
             string logFloorplansCreated = string.Empty;
             int countFloorplansCreated = 0;
@@ -126,7 +126,7 @@ namespace PridaLia
                         {
                             // Print the floorplan by layout
                             string floorplanName = fp.ActiveFloorplan.Name;
-                            string pdfFullPath = pdfDirectory + "\\" + floorplanName + ".pdf";
+                            string pdfFullPath = Path.Combine(pdfDirectory, floorplanName + ".pdf");
 
                             // Make the script sleep for the configured time before each print
                             System.Threading.Thread.Sleep(int.Parse(ConfigurationManager.AppSettings["SleepTimeInMilliseconds"]));
@@ -168,7 +168,7 @@ namespace PridaLia
 
             // print to batch processed list
             string processedFileName = ConfigurationManager.AppSettings["PridaLia_ProcessedFileName"].ToString();
-            string processedFileFullName = logDirectory + "\\" + processedFileName;
+            string processedFileFullName = Path.Combine(logDirectory, processedFileName);
             File.AppendAllLines(processedFileFullName, new string[] { processedFileNames });
 
         }
