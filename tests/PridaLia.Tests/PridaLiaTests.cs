@@ -49,7 +49,7 @@ namespace PridaLia.Tests
         [Fact]
         public void UnknownSavedQueryIsLogged()
         {
-            UseWorkingDirectory("<Floorplan><ID>1</ID><Name>Store1</Name><LayoutFileName>Standard.pfl</LayoutFileName></Floorplan>");
+            UseWorkingDirectory(string.Empty);
 
             global::PridaLia.PridaLia.Main();
 
