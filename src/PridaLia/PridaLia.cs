@@ -50,7 +50,7 @@ namespace PridaLia
             }
             
             string logFileFullName = Path.Combine(logDirectory, logAppend);
-            string processedFileNames = string.Empty;
+            string processedFloorplanIds = string.Empty;
             string logFloorplansCreated = string.Empty;
             int countFloorplansCreated = 0;
 
@@ -150,7 +150,7 @@ namespace PridaLia
                         }
 
                         // regadless of error will save the processed floorplanId name to list of succeeded and failed iteration
-                        processedFileNames = processedFileNames + floorplanId.ToString() + ",";
+                        processedFloorplanIds = processedFloorplanIds + floorplanId.ToString() + ",";
 
                         fp.CloseProjectFile();
                     }
@@ -169,7 +169,7 @@ namespace PridaLia
             // print to batch processed list
             string processedFileName = ConfigurationManager.AppSettings["PridaLia_ProcessedFileName"].ToString();
             string processedFileFullName = Path.Combine(logDirectory, processedFileName);
-            File.AppendAllLines(processedFileFullName, new string[] { processedFileNames });
+            File.AppendAllLines(processedFileFullName, new string[] { processedFloorplanIds });
 
         }
     }
