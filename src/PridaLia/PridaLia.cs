@@ -39,17 +39,17 @@ namespace PridaLia
             }
             
             // Get log name
-            string logAppend;
+            string logFileName;
             try
             {
-                logAppend = File.ReadLines(Path.Combine(logDirectory, logHeaderFile)).Last();
+                logFileName = File.ReadLines(Path.Combine(logDirectory, logHeaderFile)).Last();
             }
             catch 
             { 
                 throw;
             }
             
-            string logFileFullName = Path.Combine(logDirectory, logAppend);
+            string logFileFullName = Path.Combine(logDirectory, logFileName);
             string processedFloorplanIds = string.Empty;
             string logFloorplansCreated = string.Empty;
             int countFloorplansCreated = 0;
